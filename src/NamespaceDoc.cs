@@ -1,0 +1,1 @@
+namespace Shell.NET.XmlTransform { internal class NamespaceDoc{} }
