@@ -123,6 +123,7 @@ public class App : LR.App.CmdLineApp {
 			dst = new XmlTextWriter(m_dstName, m_dstEncoding);
 		}
 		xct.Transform(src, xsltargs, dst);
+		if (m_dstName != null && m_dstName != "") { dst.Close(); }
 	}
 
 	private XmlDocument LoadSource(String src) {
