@@ -59,15 +59,15 @@ public class App : LR.App.CmdLineApp {
 		try {
 			// "default" selects the system's Encoding.Default; any other name goes to
 			// Encoding.GetEncoding, which throws on unknown names.
-			String e = GetOption('e').ToLower();
-			if (e == "default") { m_dstEncoding = Encoding.Default; }
-			else { m_dstEncoding = Encoding.GetEncoding(e); }
+			String encoding = GetOption('e').ToLower();
+			if (encoding == "default") { m_dstEncoding = Encoding.Default; }
+			else { m_dstEncoding = Encoding.GetEncoding(encoding); }
 		} catch (Exception e) {
 			Fatal(e, "Invalid encoding type {0}", GetOption('e'));	// can't recover from this
 		}
-		String[] args_ = GetOptionStar('a');
+		String[] args = GetOptionStar('a');
 		// One -a pair with an empty name rejects the whole command line.
-		if (args_ != null && args_.Length > 0) foreach (String s in args_) {
+		if (args != null && args.Length > 0) foreach (String s in args) {
 			if (!ParseXslArg(s)) return false;
 		}
 
